@@ -67,7 +67,7 @@ namespace Bll
                 string savePath = this.GetSavePathFromName(pdfFile);
 
                 string converterArgs = "  -t \"" + pdfFile + "\"  -o \"" + savePath
-                   + pdfFile.Split('\\').Last().Replace(".pdf", "") + "%.swf\"" + " -s drawonlyshapes -s flashversion=9";
+                   + pdfFile.Split('\\', '/').Last().Replace(".pdf", "") + "%.swf\"" + " -s drawonlyshapes -s flashversion=9";
 
                 converterProcess.StartInfo.FileName = converterExePath;
                 converterProcess.StartInfo.Arguments = converterArgs;
@@ -102,7 +102,7 @@ namespace Bll
         private string GetSavePathFromName(string pdfFile)
         {
             string swfPath = AppConfiguration.SwfPath;
-            string filePath = swfPath + pdfFile.Split('\\').Last().Replace(".pdf", "") + "\\";
+            string filePath = swfPath + pdfFile.Split('\\', '/').Last().Replace(".pdf", "") + Path.DirectorySeparatorChar;
 
             if (!Directory.Exists(filePath))
             {
