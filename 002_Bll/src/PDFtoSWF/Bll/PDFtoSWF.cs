@@ -51,6 +51,7 @@ namespace Bll
                 catch (Exception err)
                 {
                     SystemLog.CurrentLogger.Debug("转换出现异常：\r\n" + err.ToString());
+                    Thread.Sleep(AppConfiguration.Interval * 1000);
                 }
             }
 
@@ -75,12 +76,19 @@ namespace Bll
                 converterProcess.StartInfo.RedirectStandardOutput = false;
                 converterProcess.StartInfo.CreateNoWindow = true;
                 converterProcess.Start();
-                converterProcess.PriorityClass = ProcessPriorityClass.High;
+                try
+                {
+                    converterProcess.PriorityClass = ProcessPriorityClass.High;
+                }
+                catch (InvalidOperationException)
+                {
+                    // 转换程序已退出
+                }
                 converterProcess.WaitForExit();
 
                 SystemLog.CurrentLogger.Debug(string.Format("{0} 处理完成。", pdfFile));
 
-                if (AppConfiguration.DeleteConvertedPdf)
+                if (AppConfiguration.DeleteConvertedPdf && converterProcess.ExitCode == 0)
                 {
                     File.Delete(pdfFile);
 
