@@ -26,8 +26,8 @@ namespace Bll
         public void Start()
         {
             this.state = ServiceState.Start;
-            Thread converThread = new Thread(new ThreadStart(this.ConvertThread));
-            converThread.Start();
+            Thread convertThread = new Thread(new ThreadStart(this.ConvertThread));
+            convertThread.Start();
 
             SystemLog.CurrentLogger.Debug("服务启动成功。");
         }
